@@ -1,10 +1,17 @@
 using System;
+using log4net;
 
 namespace time.track.logic
 {
     public partial class Core
     {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(Core));
         private readonly Logic _logic;
+
+        public Core(Logic logic)
+        {
+            _logic = logic;
+        }
 
  
 

@@ -652,10 +652,9 @@ namespace time.track.logic
                         if (schedule.EmployeeHasSchedule)
                         {
                             // The pool is also tracked in whole minutes, which drives how the
-                            // movement intervals are consumed. ts.Hours covers only 0-23, so a
-                            // pool of 24 hours or more loses its whole days here.
+                            // movement intervals are consumed.
                             TimeSpan ts = TimeSpan.FromHours(parExtraHours);
-                            int parExtraHoursMinutes = (ts.Hours * 60) + ts.Minutes;
+                            int parExtraHoursMinutes = (int)Math.Round(ts.TotalMinutes);
                             // The schedule window is worked out in the same way as in the day-off
                             // block.
                             DateTime scheduleEntry = new DateTime(date.Year, date.Month, date.Day, schedule.SchedulesDto.EntryHour.Hour, schedule.SchedulesDto.EntryHour.Minute, schedule.SchedulesDto.EntryHour.Second);
@@ -1689,9 +1688,9 @@ namespace time.track.logic
                                                 DateTime nextMovDate = SharedUtils.GetDateTime(
                                                     todayMoviments.Rows[i + 1]["date"],
                                                     _logic.Parameters.ParametersDto.IgnoreSecondsOfMovements);
-                                                // Only a break longer than its scheduled duration is
-                                                // treated further.
-                                                if (nextMovDate - movimentDate > breakDay.TsDuration)
+                                                // Only a break shorter than its scheduled duration
+                                                // leaves worked time inside the break window.
+                                                if (nextMovDate - movimentDate < breakDay.TsDuration)
                                                 {
                                                     DateTime schBreakBegin = new DateTime(date.Year, date.Month, date.Day, breakDay.EntryHour.Hour, breakDay.EntryHour.Minute, breakDay.EntryHour.Second);
                                                     DateTime schBreakEnd = new DateTime(date.Year, date.Month, date.Day, breakDay.ExitHour.Hour, breakDay.ExitHour.Minute, breakDay.ExitHour.Second);
@@ -2102,13 +2101,13 @@ namespace time.track.logic
                                     if (parExtraHours < 0) { parExtraHours = 0; }
 
                                     // A last movement after the end of the night window is not
-                                    // night time, so that part is taken back out of the count and
-                                    // returned to the pool.
+                                    // night time, so that part, no more than was counted, is taken
+                                    // back out of the count and returned to the pool.
                                     if (lastMovDate > nightEndHour)
                                     {
                                         //remove day hours
                                         TimeSpan minusDay = lastMovDate - nightEndHour;
-                                        double minDay = minusDay.TotalHours;
+                                        double minDay = Math.Min(minusDay.TotalHours, hoursOnNight);
                                         hoursOnNight -= minDay;
                                         parExtraHours += minDay;
                                     }

@@ -1,0 +1,9 @@
+using time.track.logic.Dtos;
+
+namespace time.track.logic
+{
+    public class EmployeeParameters
+    {
+        public EmployeeParametersDto EmployeeParametersDto { get; set; } = new EmployeeParametersDto();
+    }
+}
