@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using time.track.logic;
 using time.track.logic.Dtos;
 using time.track.utils.Shared;
 
@@ -18,9 +17,9 @@ namespace time.track.logic
         /// <param name="employeeParameters"></param>
         /// <param name="schedule"></param>
         /// <param name="allExtraHoursType"></param>
-        public void AddExtraHours(string idEmployee, DateTime date, TimeSpan extraHours, bool haveSchedule, System.Data.DataTable todayMoviments,
+        public void AddExtraHours(string idEmployee, DateTime date, TimeSpan extraHours, bool haveSchedule, DataTable todayMoviments,
             EmployeeParameters employeeParameters, Schedules schedule, DateTime startDay, DateTime endDay, bool removeBreakHour,
-            bool byCountry, System.Data.DataTable allExtraHoursType, bool isHoliday)
+            bool byCountry, DataTable allExtraHoursType, bool isHoliday)
         {
             // Only the seconds component is removed, so every later step works on whole minutes. A
             // value of 1:07:42 becomes 1:07:00.
@@ -142,7 +141,7 @@ namespace time.track.logic
                     // A duplicate idTypeExtraHours with a positive factor makes Dictionary.Add
                     // throw, and that exception is not caught in this method.
                     string id = allExtraHoursType.Rows[i]["idTypeExtraHours"].ToString();
-                    if (Convert.ToDecimal((allExtraHoursType.Rows[i]["factor"])) > 0)
+                    if (Convert.ToDecimal(allExtraHoursType.Rows[i]["factor"]) > 0)
                     {
                         // The value is the per-country type id. The literal "NULL" is passed on
                         // when country mapping is not in use.
@@ -677,7 +676,7 @@ namespace time.track.logic
                                     string movimentType = todayMoviments.Rows[i]["movimentType"].ToString();
                                     bool isLastMovimentOfDay = i == todayMoviments.Rows.Count - 1;
 
-                                    if (time.track.utils.Shared.SharedUtils.IsEntryMovement(movimentType))
+                                    if (SharedUtils.IsEntryMovement(movimentType))
                                     {
                                         // An entry counts as early when it comes before
                                         // startSchedule. If the tolerance is not discounted, any
@@ -883,7 +882,7 @@ namespace time.track.logic
                                                     break;
                                                 }
                                             }
-                                            else if (time.track.utils.Shared.SharedUtils.IsExitMovement(nextMovType))
+                                            else if (SharedUtils.IsExitMovement(nextMovType))
                                             {
                                                 //get the time until next movement
                                                 int extraHoursTotal = (int)(nextMovDate - movimentDate).TotalMinutes;
