@@ -1062,8 +1062,8 @@ namespace time.track.logic
                                             }
                                         }
                                     }
-                                    else if (movimentType == "15fdeb65-f005-4af2-bce3-b65007b2044a" ||
-                                             movimentType == "537680e4-965b-4464-a75d-9571fca36bb5")
+                                    else if (movimentType == SharedUtils.ExitMovement ||
+                                             movimentType == SharedUtils.OtherExitMovement)
                                     {
                                         // An exit counts as late when it comes after stopSchedule.
                                         // If the tolerance is not discounted, any exit after
@@ -1638,7 +1638,7 @@ namespace time.track.logic
 
                                         }
                                     }
-                                    else if (movimentType == "0570cc01-35b1-4060-a64b-dc047fcb5276" && removeBreakHour == false)
+                                    else if (movimentType == SharedUtils.StartBreakMovement && removeBreakHour == false)
                                     {
                                         if (i + 1 < todayMoviments.Rows.Count)
                                         {
