@@ -241,15 +241,15 @@ namespace time.track.logic
                 if (lastMovimentDate > date.Date.AddDays(1).AddSeconds(-1) && lastMovimentDate > stopSchedule)
                 {
                     //posible extra hours of the day after
-                    DateTime yesterday = date.AddDays(+1);
+                    DateTime tomorrow = date.AddDays(+1);
 
-                    DataTable yesterDateTable;
-                    bool yesterdayOpenHourticket;
-                    bool yesterdayOpenNonHourticket;
+                    DataTable tomorrowDateTable;
+                    bool tomorrowOpenHourticket;
+                    bool tomorrowOpenNonHourticket;
 
                     //only when the employee has no schedule on that day
-                    if (!HasEmployeeSchedule(idEmployee, yesterday, out yesterDateTable,
-                        out yesterdayOpenNonHourticket, out yesterdayOpenHourticket))
+                    if (!HasEmployeeSchedule(idEmployee, tomorrow, out tomorrowDateTable,
+                        out tomorrowOpenHourticket, out tomorrowOpenNonHourticket))
                     {
                         // The scan runs backwards from the last movement. Each exit after
                         // stopSchedule is paired with the movement before it.
@@ -267,7 +267,7 @@ namespace time.track.logic
                                     // The start of the interval is clamped to the start of
                                     // tomorrow, so only the part after midnight is credited to
                                     // tomorrow.
-                                    if (nextMovDate < yesterday) { nextMovDate = yesterday; }
+                                    if (nextMovDate < tomorrow) { nextMovDate = tomorrow; }
                                     double extraHoursTotal = (movimentDate - nextMovDate).TotalHours;
 
                                     if (extraHoursTotal > 0)
@@ -275,7 +275,7 @@ namespace time.track.logic
                                         if (extraHoursTotal > parExtraHours) { extraHoursTotal = parExtraHours; }
 
                                         //ADD
-                                        _logic.DbMethods.AddExtraHours(yesterday, extraHoursTotal.ToString(),
+                                        _logic.DbMethods.AddExtraHours(tomorrow, extraHoursTotal.ToString(),
                                             "20bc091b-dfce-43d9-b09d-d45a989ff213", idEmployee,
                                             allTypes["20bc091b-dfce-43d9-b09d-d45a989ff213"], date);
                                         parExtraHours -= extraHoursTotal;
@@ -376,14 +376,14 @@ namespace time.track.logic
                 if (isTomorrowHoliday && lastMovimentDate > date.Date.AddDays(1).AddSeconds(-1) && lastMovimentDate > stopSchedule)
                 {
                     //posible extra hours of the day after
-                    DateTime yesterday = date.AddDays(+1);
+                    DateTime tomorrow = date.AddDays(+1);
 
-                    DataTable yesterDateTable;
-                    bool yesterdayOpenHourticket;
-                    bool yesterdayOpenNonHourticket;
+                    DataTable tomorrowDateTable;
+                    bool tomorrowOpenHourticket;
+                    bool tomorrowOpenNonHourticket;
 
                     //only when the employee has no schedule on that day
-                    if (!HasEmployeeSchedule(idEmployee, yesterday, out yesterDateTable, out yesterdayOpenHourticket, out yesterdayOpenNonHourticket))
+                    if (!HasEmployeeSchedule(idEmployee, tomorrow, out tomorrowDateTable, out tomorrowOpenHourticket, out tomorrowOpenNonHourticket))
                     {
                         for (int i = todayMoviments.Rows.Count - 1; i >= 0; i--)
                         {
@@ -398,7 +398,7 @@ namespace time.track.logic
                                     DateTime nextMovDate = Convert.ToDateTime(todayMoviments.Rows[i - 1]["date"]);
                                     // The start of the interval is clamped to the start of
                                     // tomorrow.
-                                    if (nextMovDate < yesterday) { nextMovDate = yesterday; }
+                                    if (nextMovDate < tomorrow) { nextMovDate = tomorrow; }
                                     double extraHoursTotal = (movimentDate - nextMovDate).TotalHours;
 
                                     if (extraHoursTotal > 0)
@@ -406,7 +406,7 @@ namespace time.track.logic
                                         if (extraHoursTotal > parExtraHours) { extraHoursTotal = parExtraHours; }
 
                                         //ADD
-                                        _logic.DbMethods.AddExtraHours(yesterday, extraHoursTotal.ToString(),
+                                        _logic.DbMethods.AddExtraHours(tomorrow, extraHoursTotal.ToString(),
                                             "ba0153ee-e7a4-462d-85c2-6fc198109114", idEmployee,
                                             allTypes["ba0153ee-e7a4-462d-85c2-6fc198109114"], date);
                                         parExtraHours -= extraHoursTotal;
