@@ -95,18 +95,16 @@ namespace time.track.logic
                                 }
                                 else
                                 {
-                                    int tempExtraHour = extraHours.Minutes;
                                     // Rounding down snaps the minutes back to the start of the
                                     // bucket. With a step of 15, 1:38 becomes 1:30.
-                                    extraHours = extraHours.Add(TimeSpan.FromMinutes((minToRound * i) - tempExtraHour));
+                                    extraHours = extraHours.Add(TimeSpan.FromMinutes((minToRound * i) - extraHours.Minutes));
                                 }
                             }
                             else
                             {
-                                int tempExtraHour = extraHours.Minutes;
                                 // When rounding up is turned off, minutes are truncated to the
                                 // start of the bucket, so 1:44 becomes 1:30.
-                                extraHours = extraHours.Add(TimeSpan.FromMinutes((minToRound * i) - tempExtraHour));
+                                extraHours = extraHours.Add(TimeSpan.FromMinutes((minToRound * i) - extraHours.Minutes));
                             }
                         }
                     }
@@ -697,12 +695,12 @@ namespace time.track.logic
                                             if (nextMovDate > scheduleEntry)
                                             {
                                                 //no time higher to restar
-                                                int extraHoursTotal = (int)(scheduleEntry - movimentDate).TotalMinutes;
+                                                int extraMinutesTotal = (int)(scheduleEntry - movimentDate).TotalMinutes;
 
                                                 // The whole early interval fits in the remaining
                                                 // pool, so all of it is checked against the night
                                                 // window.
-                                                if (parExtraHoursMinutes >= extraHoursTotal)
+                                                if (parExtraHoursMinutes >= extraMinutesTotal)
                                                 {
                                                     //decrease time
                                                     if (movimentDate > nightStartHour && movimentDate < nightEndHour)
@@ -791,7 +789,7 @@ namespace time.track.logic
                                                     // interval, including any part outside the night
                                                     // window, because those minutes were still used from
                                                     // the pool.
-                                                    parExtraHoursMinutes -= extraHoursTotal;
+                                                    parExtraHoursMinutes -= extraMinutesTotal;
                                                 }
                                                 else
                                                 {
@@ -885,9 +883,9 @@ namespace time.track.logic
                                             else if (SharedUtils.IsExitMovement(nextMovType))
                                             {
                                                 //get the time until next movement
-                                                int extraHoursTotal = (int)(nextMovDate - movimentDate).TotalMinutes;
+                                                int extraMinutesTotal = (int)(nextMovDate - movimentDate).TotalMinutes;
 
-                                                if (parExtraHoursMinutes >= extraHoursTotal)
+                                                if (parExtraHoursMinutes >= extraMinutesTotal)
                                                 {
                                                     if (movimentDate > nightStartHour && movimentDate < nightEndHour)
                                                     {
@@ -967,7 +965,7 @@ namespace time.track.logic
                                                         }
                                                     }
 
-                                                    parExtraHoursMinutes -= extraHoursTotal;
+                                                    parExtraHoursMinutes -= extraMinutesTotal;
                                                 }
                                                 else
                                                 {
@@ -1450,21 +1448,19 @@ namespace time.track.logic
                                             }
                                             else if (SharedUtils.IsEntryMovement(prevMovType))
                                             {
-                                                //get the time until next movement
-                                                DateTime nextMovDate = prevMovDate;
+                                                //get the time since the previous movement
+                                                int extraMinutesTotal = (int)(movimentDate - prevMovDate).TotalMinutes;
 
-                                                int extraHoursTotal = (int)(movimentDate - nextMovDate).TotalMinutes;
-
-                                                if (parExtraHoursMinutes >= extraHoursTotal)
+                                                if (parExtraHoursMinutes >= extraMinutesTotal)
                                                 {
-                                                    if (nextMovDate > nightStartHour &&
-                                                        nextMovDate < nightEndHour)
+                                                    if (prevMovDate > nightStartHour &&
+                                                        prevMovDate < nightEndHour)
                                                     {
                                                         //intial mov
                                                         if (movimentDate < nightEndHour)
                                                         {
                                                             TimeSpan calcExtraHours =
-                                                                movimentDate - nextMovDate;
+                                                                movimentDate - prevMovDate;
                                                             double tempTotalHours = calcExtraHours.TotalHours;
                                                             if (tempTotalHours > 0)
                                                             {
@@ -1489,7 +1485,7 @@ namespace time.track.logic
                                                         else
                                                         {
                                                             //out night
-                                                            TimeSpan calcExtraHours = nightEndHour - nextMovDate;
+                                                            TimeSpan calcExtraHours = nightEndHour - prevMovDate;
                                                             double tempTotalHours = calcExtraHours.TotalHours;
                                                             if (tempTotalHours > 0)
                                                             {
@@ -1539,7 +1535,7 @@ namespace time.track.logic
                                                         }
                                                     }
 
-                                                    parExtraHoursMinutes -= extraHoursTotal;
+                                                    parExtraHoursMinutes -= extraMinutesTotal;
                                                 }
                                                 else
                                                 {
