@@ -1872,25 +1872,22 @@ namespace time.track.logic
                                                         }
                                                     }
 
-                                                    DateTime nextMovDateTemp = SharedUtils.GetDateTime(
-                                                        todayMoviments.Rows[i + 1]["date"],
-                                                        _logic.Parameters.ParametersDto.IgnoreSecondsOfMovements);
                                                     // The break ended before the scheduled end, so the
                                                     // time from the return movement up to the scheduled
                                                     // end is counted.
-                                                    if (nextMovDateTemp < schBreakEnd)
+                                                    if (nextMovDate < schBreakEnd)
                                                     {
-                                                        int timeGap = (int)(schBreakEnd - nextMovDateTemp).TotalMinutes;
+                                                        int timeGap = (int)(schBreakEnd - nextMovDate).TotalMinutes;
                                                         if (parExtraHoursMinutes >= timeGap)
                                                         {
-                                                            if (nextMovDateTemp > nightStartHour &&
-                                                                nextMovDateTemp < nightEndHour)
+                                                            if (nextMovDate > nightStartHour &&
+                                                                nextMovDate < nightEndHour)
                                                             {
                                                                 //intial mov
                                                                 if (schBreakEnd < nightEndHour)
                                                                 {
                                                                     TimeSpan calcExtraHours =
-                                                                        schBreakEnd - nextMovDateTemp;
+                                                                        schBreakEnd - nextMovDate;
                                                                     double tempTotalHours = calcExtraHours.TotalHours;
                                                                     if (tempTotalHours > 0)
                                                                     {
@@ -1915,7 +1912,7 @@ namespace time.track.logic
                                                                 else
                                                                 {
                                                                     //out night
-                                                                    TimeSpan calcExtraHours = nightEndHour - nextMovDateTemp;
+                                                                    TimeSpan calcExtraHours = nightEndHour - nextMovDate;
                                                                     double tempTotalHours = calcExtraHours.TotalHours;
                                                                     if (tempTotalHours > 0)
                                                                     {
@@ -1970,15 +1967,15 @@ namespace time.track.logic
                                                         else
                                                         {
                                                             DateTime extraHourEnd =
-                                                                nextMovDateTemp.AddMinutes(parExtraHoursMinutes);
-                                                            if (nextMovDateTemp > nightStartHour &&
-                                                                nextMovDateTemp < nightEndHour)
+                                                                nextMovDate.AddMinutes(parExtraHoursMinutes);
+                                                            if (nextMovDate > nightStartHour &&
+                                                                nextMovDate < nightEndHour)
                                                             {
                                                                 //intial mov
                                                                 if (extraHourEnd < nightEndHour)
                                                                 {
                                                                     TimeSpan calcExtraHours =
-                                                                        extraHourEnd - nextMovDateTemp;
+                                                                        extraHourEnd - nextMovDate;
                                                                     double tempTotalHours = calcExtraHours.TotalHours;
                                                                     if (tempTotalHours > 0)
                                                                     {
@@ -2003,7 +2000,7 @@ namespace time.track.logic
                                                                 else
                                                                 {
                                                                     //out night
-                                                                    TimeSpan calcExtraHours = nightEndHour - nextMovDateTemp;
+                                                                    TimeSpan calcExtraHours = nightEndHour - nextMovDate;
                                                                     double tempTotalHours = calcExtraHours.TotalHours;
                                                                     if (tempTotalHours > 0)
                                                                     {
