@@ -51,8 +51,8 @@ namespace time.track.logic
                                 // The halfway point is half a step. With a step of 15 the result
                                 // of the division is 7.5, so 8 minutes rounds up to 15 and 7
                                 // minutes rounds down to 0.
-                                double tempMin = _logic.Parameters.ParametersDto.MinTimeForExtraHours / 2;
-                                if (extraHours.Minutes >= tempMin)
+                                double halfStep = _logic.Parameters.ParametersDto.MinTimeForExtraHours / 2;
+                                if (extraHours.Minutes >= halfStep)
                                 {
                                     // Rounding up moves the value to the end of the first bucket.
                                     // With a step of 15, 1:09 becomes 1:15.
@@ -82,11 +82,11 @@ namespace time.track.logic
                         {
                             if (_logic.Parameters.ParametersDto.RoundExtraHoursUp)
                             {
-                                double tempMin = _logic.Parameters.ParametersDto.MinTimeForExtraHours / 2;
+                                double halfStep = _logic.Parameters.ParametersDto.MinTimeForExtraHours / 2;
                                 // calcMin is the offset into the current bucket. With a step of
                                 // 15, 38 minutes is in bucket 2 (30-44), so calcMin is 8.
                                 int calcMin = extraHours.Minutes - (minToRound * i);
-                                if (calcMin >= tempMin)
+                                if (calcMin >= halfStep)
                                 {
                                     // Rounding up to the next bucket boundary can carry into the
                                     // next hour. With a step of 15, 1:53 plus 7 minutes gives
@@ -2080,8 +2080,8 @@ namespace time.track.logic
                             if (lastMovDate > nightStartHour)
                             {
                                 //no more time avaliable
-                                TimeSpan noTime = lastMovDate - nightStartHour;
-                                double hoursOnNight = noTime.TotalHours;
+                                TimeSpan timeOnNight = lastMovDate - nightStartHour;
+                                double hoursOnNight = timeOnNight.TotalHours;
                                 if (hoursOnNight > 0)
                                 {
                                     if (hoursOnNight > parExtraHours)
@@ -2193,11 +2193,11 @@ namespace time.track.logic
                             return;
                         }
 
-                        TimeSpan noTimespan = lastMovimentDate - nightStartHour;
+                        TimeSpan timeOnNight = lastMovimentDate - nightStartHour;
                         // Time after nightStartHour is kept out of the daytime share. With 3 hours
                         // remaining and the last movement 1 hour after the start of the window, 2
                         // hours are recorded.
-                        double extraDayHours = parExtraHours - noTimespan.TotalHours;
+                        double extraDayHours = parExtraHours - timeOnNight.TotalHours;
                         if (extraDayHours > 0)
                         {
                             _logic.DbMethods.AddExtraHours(date, extraDayHours.ToString(),
