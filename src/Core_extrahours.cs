@@ -183,12 +183,12 @@ namespace time.track.logic
                         //posible extra hours of the day before
                         DateTime yesterday = date.AddDays(-1);
 
-                        DataTable yesterDateTable;
+                        DataTable yesterdayDateTable;
                         bool yesterdayOpenHourticket;
                         bool yesterdayOpenNonHourticket;
 
                         //only when the employee has no schedule on that day
-                        if (!HasEmployeeSchedule(idEmployee, yesterday, out yesterDateTable, out yesterdayOpenHourticket, out yesterdayOpenNonHourticket))
+                        if (!HasEmployeeSchedule(idEmployee, yesterday, out yesterdayDateTable, out yesterdayOpenHourticket, out yesterdayOpenNonHourticket))
                         {
                             // Each entry movement before startSchedule is paired with the next
                             // movement. The time between them is credited to yesterday.
@@ -239,7 +239,7 @@ namespace time.track.logic
                 if (lastMovimentDate > date.Date.AddDays(1).AddSeconds(-1) && lastMovimentDate > stopSchedule)
                 {
                     //posible extra hours of the day after
-                    DateTime tomorrow = date.AddDays(+1);
+                    DateTime tomorrow = date.AddDays(1);
 
                     DataTable tomorrowDateTable;
                     bool tomorrowOpenHourticket;
@@ -307,7 +307,7 @@ namespace time.track.logic
             {
                 // Holiday hours spilling over midnight are moved only toward an adjacent day that
                 // is itself a holiday.
-                bool isYesterHoliday = VerifyHolidays(date.AddDays(-1), idEmployee);
+                bool isYesterdayHoliday = VerifyHolidays(date.AddDays(-1), idEmployee);
                 bool isTomorrowHoliday = VerifyHolidays(date.AddDays(1), idEmployee);
 
                 // The schedule window is worked out in the same way as in the day-off block above.
@@ -323,19 +323,19 @@ namespace time.track.logic
                 DateTime lastMovimentDate = Convert.ToDateTime(todayMoviments.Rows[todayMoviments.Rows.Count - 1]["date"]);
                 // Yesterday gets the hours only if it is a holiday and the first movement falls
                 // before the processed date.
-                if (isYesterHoliday && firstMovimentDate < date.Date)
+                if (isYesterdayHoliday && firstMovimentDate < date.Date)
                 {
                     if (firstMovimentDate < startSchedule)
                     {
                         //posible extra hours of the day before
                         DateTime yesterday = date.AddDays(-1);
 
-                        DataTable yesterDateTable;
+                        DataTable yesterdayDateTable;
                         bool yesterdayOpenHourticket;
                         bool yesterdayOpenNonHourticket;
 
                         //only when the employee has no schedule on that day
-                        if (!HasEmployeeSchedule(idEmployee, yesterday, out yesterDateTable, out yesterdayOpenHourticket, out yesterdayOpenNonHourticket))
+                        if (!HasEmployeeSchedule(idEmployee, yesterday, out yesterdayDateTable, out yesterdayOpenHourticket, out yesterdayOpenNonHourticket))
                         {
                             for (int i = 0; i < todayMoviments.Rows.Count; i++)
                             {
@@ -374,7 +374,7 @@ namespace time.track.logic
                 if (isTomorrowHoliday && lastMovimentDate > date.Date.AddDays(1).AddSeconds(-1) && lastMovimentDate > stopSchedule)
                 {
                     //posible extra hours of the day after
-                    DateTime tomorrow = date.AddDays(+1);
+                    DateTime tomorrow = date.AddDays(1);
 
                     DataTable tomorrowDateTable;
                     bool tomorrowOpenHourticket;
