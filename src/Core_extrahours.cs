@@ -636,9 +636,8 @@ namespace time.track.logic
                         // Returning here skips all remaining categories.
                         if (todayMoviments.Rows.Count == 0) { return; }
 
-                        DateTime entryDate = new DateTime(date.Year, date.Month, date.Day);
                         // The night window starts at ExtraHourNightShift on the processed date.
-                        DateTime nightStartHour = entryDate.Add(employeeParameters.EmployeeParametersDto.ExtraHourNightShift.TimeOfDay);
+                        DateTime nightStartHour = new DateTime(date.Year, date.Month, date.Day).Add(employeeParameters.EmployeeParametersDto.ExtraHourNightShift.TimeOfDay);
                         DateTime nightEndHour = new DateTime(date.Year, date.Month, date.Day);
                         nightEndHour = nightEndHour.Add(
                             employeeParameters.EmployeeParametersDto.ExtraHourNightShiftEnd.TimeOfDay);
@@ -650,8 +649,7 @@ namespace time.track.logic
                         {
                             // The pool is also tracked in whole minutes, which drives how the
                             // movement intervals are consumed.
-                            TimeSpan ts = TimeSpan.FromHours(parExtraHours);
-                            int parExtraHoursMinutes = (int)Math.Round(ts.TotalMinutes);
+                            int parExtraHoursMinutes = (int)Math.Round(TimeSpan.FromHours(parExtraHours).TotalMinutes);
                             // The schedule window is worked out in the same way as in the day-off
                             // block.
                             DateTime scheduleEntry = new DateTime(date.Year, date.Month, date.Day, schedule.SchedulesDto.EntryHour.Hour, schedule.SchedulesDto.EntryHour.Minute, schedule.SchedulesDto.EntryHour.Second);
