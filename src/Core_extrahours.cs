@@ -1650,14 +1650,14 @@ namespace time.track.logic
                                             }
                                             else
                                             {
-                                                foreach (BreakDto breakTemp in schedule.SchedulesDto.BreaksList)
+                                                foreach (BreakDto scheduleBreak in schedule.SchedulesDto.BreaksList)
                                                 {
-                                                    DateTime startBreak = new DateTime(date.Year, date.Month, date.Day, breakTemp.EntryHour.Hour, breakTemp.EntryHour.Minute, breakTemp.EntryHour.Second);
-                                                    DateTime endBreak = new DateTime(date.Year, date.Month, date.Day, breakTemp.ExitHour.Hour, breakTemp.ExitHour.Minute, breakTemp.ExitHour.Second);
+                                                    DateTime startBreak = new DateTime(date.Year, date.Month, date.Day, scheduleBreak.EntryHour.Hour, scheduleBreak.EntryHour.Minute, scheduleBreak.EntryHour.Second);
+                                                    DateTime endBreak = new DateTime(date.Year, date.Month, date.Day, scheduleBreak.ExitHour.Hour, scheduleBreak.ExitHour.Minute, scheduleBreak.ExitHour.Second);
 
                                                     if (movimentDate >= startBreak && movimentDate <= endBreak)
                                                     {
-                                                        breakDay = breakTemp;
+                                                        breakDay = scheduleBreak;
                                                         break;
                                                     }
                                                     else
@@ -1669,7 +1669,7 @@ namespace time.track.logic
                                                             if (minutes < 60) // deve ser menor que 60 minutos
                                                             {
                                                                 lessBreakMinutes = minutes;
-                                                                breakDay = breakTemp;
+                                                                breakDay = scheduleBreak;
                                                             }
                                                         }
                                                     }
