@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
-using time.track.logic;
 using time.track.utils.Shared;
 using Xunit;
 
